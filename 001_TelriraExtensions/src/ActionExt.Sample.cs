@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Telrira.Threading;
 
 namespace Telrira.Extensions {
     public static class ActionExt_ {

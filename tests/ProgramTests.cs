@@ -16,12 +16,14 @@ namespace Telrira.Tests
         {
             var original = Console.Out;
             var output = new StringWriter();
-            Console.SetOut(TextWriter.Synchronized(output));
+            var writer = TextWriter.Synchronized(output);
+            Console.SetOut(writer);
             try
             {
                 Assert.Equal(exitCode, Program.Main(new[] { name }));
-                SpinWait.SpinUntil(() => output.ToString().Contains(lastText), 5000);
-                return output.ToString();
+                // The synchronized writer locks itself while a worker writes.
+                SpinWait.SpinUntil(() => { lock (writer) return output.ToString().Contains(lastText); }, 5000);
+                lock (writer) return output.ToString();
             }
             finally
             {

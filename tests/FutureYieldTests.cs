@@ -47,6 +47,13 @@ namespace Telrira.Tests
             };
             produce.Run();
             Assert.Throws<InvalidOperationException>(() => yield.ToList());
+
+            // An item returned after Throw, before the consumer swaps queues.
+            var thrown = new Yield<int>();
+            thrown.Throw(new InvalidOperationException());
+            thrown.Return(1);
+            thrown.Complete();
+            Assert.Throws<InvalidOperationException>(() => thrown.ToList());
         }
     }
 }

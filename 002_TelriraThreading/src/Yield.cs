@@ -80,11 +80,15 @@ namespace Telrira.Threading
                 if (_useAlternateQueue)
                 {
                     _exception2 = exception;
+                    if (_length2 == _queue2.Length)
+                        _queue2 = resize(_queue2);
                     _length2++;
                 }
                 else
                 {
                     _exception = exception;
+                    if (_length == _queue.Length)
+                        _queue = resize(_queue);
                     _length++;
                 }
                 Monitor.Pulse(_locker);

@@ -28,7 +28,7 @@ namespace Telrira.Threading {
       return GetEnumerator();
     }
 
-    static Action ac = () => Interlocked.Decrement(ref Concurrent.counter);
+    static Action releaseSlot = () => Interlocked.Decrement(ref Concurrent.counter);
 
     public void ForEach(Action<T> action) {
       int remain = Concurrent.maxCount - Thread.VolatileRead(ref Concurrent.counter);
@@ -36,16 +36,16 @@ namespace Telrira.Threading {
       if (remain <= 1) {
         Concurrent.forEach(_source, action);
       } else {
-        var plist = Concurrent.partition(_source, remain);
+        var batches = Concurrent.partition(_source, remain);
         Worker.AbortWait();
         // Slots are reserved before workers start, so a concurrent ForEach already sees fewer
-        // free; each batch gives one back via ac.
-        Interlocked.Add(ref Concurrent.counter, plist.Count);
+        // free; each batch gives one back via releaseSlot.
+        Interlocked.Add(ref Concurrent.counter, batches.Count);
         var forEach = new Action<IEnumerable<T>, Action<T>>(Concurrent.forEach);
-        foreach (var p in plist) {
+        foreach (var batch in batches) {
           // When registration fails, the slot is released at once so the counter does not stay
           // raised.
-          if (!forEach.Pass(p, action).Run().RegisterFinalizeAction(ac)) ac();
+          if (!forEach.Pass(batch, action).Run().RegisterFinalizeAction(releaseSlot)) releaseSlot();
         }
         Worker.AbortSet();
       }

@@ -28,8 +28,8 @@ namespace Telrira.Threading
         private Action _onDispose;
 
         /// <summary>
-        /// Grows the array from 0 to 4 slots, then doubles it, for example 4, 8, 16. The first
-        /// _length items are copied across.
+        /// Grows the array from 0 to 4 slots, then doubles it, for example 4, 8, 16. Every item is
+        /// copied across.
         /// </summary>
         private static T[] resize(T[] original)
         {
@@ -167,7 +167,7 @@ namespace Telrira.Threading
             public void Dispose()
             {
                 // Ending a foreach disposes the whole Yield and raises OnDispose.
-                this._yield.Dispose();
+                _yield.Dispose();
             }
 
             public bool MoveNext()

@@ -99,8 +99,9 @@ namespace Telrira.Extensions {
             // not yet definitely assigned.
             Action<int> singBeer = null;
 
-            // The lambda calls the variable, not itself, so after line 104 swaps in the wrapped
-            // delegate each recursive step goes through the check and the countdown ends at 0.
+            // The lambda calls the variable, not itself, so after the When assignment below swaps in
+            // the wrapped delegate each recursive step goes through the check and the countdown
+            // ends at 0.
             singBeer = i => {
                 Console.WriteLine("{0} bottles of beer on the wall, {0} bottles of beer", i);
                 Console.WriteLine("Take one down and pass it around, {0} bottles of beer on the wall", i - 1);
